@@ -27,12 +27,13 @@ public static class Program
             validator.Download();
             return;
         }
-        Debug.Log("-- Play pressed");
+        Debug.Log("-- Intro shown, play pressed");
         Object.FindObjectOfType<SceneChanger>().ChangeScene(1);
         var manager = GameManager.Instance;
         var player = manager.playerComponent;
         var body = manager.Player.transform;
         Engine.Run(3.5f);
+        Debug.Log("-- Countdown over: race started " + manager.startedRace + ", progress shown " + manager.slidersProgress[0].gameObject.activeSelf);
 
         Debug.Log("-- Running down the track");
         for (int step = 0; step < 30; step++)
@@ -47,7 +48,10 @@ public static class Program
         Debug.Log("-- Leaving the play zone");
         Object.FindObjectOfType<Playzone>().gameObject.SendMessage("OnTriggerExit", player.capCol);
         Debug.Log("Glider " + player.Glider.activeSelf + ", drag " + player.rb.drag);
-        Engine.Run(7.5f);
+        Engine.Run(3.2f);
+        Debug.Log("Ragdoll, explosion " + player.explosion.activeSelf);
+        Engine.Run(4.3f);
+        Debug.Log("Respawned at " + body.position);
 
         Debug.Log("-- Into the shop");
         Object.FindObjectOfType<Shopkeeper>().gameObject.SendMessage("OnTriggerEnter", player.capCol);
@@ -56,6 +60,7 @@ public static class Program
         if (manager.shop.BuyConfirmation.activeSelf)
             manager.shop.ConfirmPurchase();
         manager.shop.CloseShop();
+        Debug.Log("Shop closed, controls back " + player.controls.enabled);
 
         Debug.Log("-- A click on the ground");
         CF2Input.Click(new Vector3(400, 100, 0));
