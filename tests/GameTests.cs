@@ -60,7 +60,7 @@ public class GameTests
             });
         SceneManager.LoadScene(0);
         var validator = Object.FindObjectOfType<VersionValidator>();
-        Engine.Run(2, () => validator.Intro.activeSelf || validator.DownloadButton.activeSelf);
+        Engine.Run(5, () => validator.Intro.activeSelf || validator.DownloadButton.activeSelf);
         return validator;
     }
 
@@ -78,7 +78,7 @@ public class GameTests
         Assert.True(validator.Intro.activeSelf && validator.Failed);
 
         validator = CheckVersion(null);
-        Engine.Run(8.5f);
+        Engine.Run(5.5f);
         Assert.StartsWith("Version Validation had an issue", validator.ValidatorText.text);
         Assert.False(validator.Intro.activeSelf);
         Engine.Run(3.2f);
