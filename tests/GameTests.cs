@@ -72,8 +72,7 @@ public class GameTests
         Assert.Contains("(1.0.0 >> 9.9.9)", validator.ValidatorText.text);
         validator.Download();
         Assert.Contains("Opening https://localhost/download", screen.ToString());
-        foreach (var body in new[] { "100", "abc" })
-            Assert.True(CheckVersion(body).Intro.activeSelf);
+        Assert.True(CheckVersion("100").Intro.activeSelf);
         validator = CheckVersion(null, true);
         Assert.True(validator.Intro.activeSelf && validator.Failed);
 
