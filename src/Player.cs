@@ -93,13 +93,11 @@ public class Player : MonoBehaviour
             {
                 mesh.shadowCastingMode = ShadowCastingMode.On;
             }
-            var HatMeshs = HatHolder.GetComponentsInChildren<MeshRenderer>();
-            foreach (var mesh in HatMeshs)
+            foreach (var mesh in HatHolder.GetComponentsInChildren<MeshRenderer>())
             {
                 mesh.shadowCastingMode = ShadowCastingMode.On;
             }
-            var BodyMeshs = BodyHolder.GetComponentsInChildren<MeshRenderer>();
-            foreach (var mesh in BodyMeshs)
+            foreach (var mesh in BodyHolder.GetComponentsInChildren<MeshRenderer>())
             {
                 mesh.shadowCastingMode = ShadowCastingMode.On;
             }
@@ -110,13 +108,11 @@ public class Player : MonoBehaviour
             {
                 mesh.shadowCastingMode = ShadowCastingMode.ShadowsOnly;
             }
-            var HatMeshs = HatHolder.GetComponentsInChildren<MeshRenderer>();
-            foreach (var mesh in HatMeshs)
+            foreach (var mesh in HatHolder.GetComponentsInChildren<MeshRenderer>())
             {
                 mesh.shadowCastingMode = ShadowCastingMode.ShadowsOnly;
             }
-            var BodyMeshs = BodyHolder.GetComponentsInChildren<MeshRenderer>();
-            foreach (var mesh in BodyMeshs)
+            foreach (var mesh in BodyHolder.GetComponentsInChildren<MeshRenderer>())
             {
                 mesh.shadowCastingMode = ShadowCastingMode.ShadowsOnly;
             }
@@ -125,11 +121,11 @@ public class Player : MonoBehaviour
 
     public void Spawn()
     {
-        // Random.Range with int arguments excludes the upper bound, so rng is always a valid child
-        // index; an empty holder makes GetChild throw.
-        int rng = Random.Range(0, GameManager.Instance.spawnpointHolder.childCount);
-        controls.transform.position = GameManager.Instance.spawnpointHolder.GetChild(rng).position;
-        controls.transform.rotation = GameManager.Instance.spawnpointHolder.GetChild(rng).rotation;
+        // Random.Range with int arguments excludes the upper bound, so spawnIndex is always a valid
+        // child index; an empty holder makes GetChild throw.
+        int spawnIndex = Random.Range(0, GameManager.Instance.spawnpointHolder.childCount);
+        controls.transform.position = GameManager.Instance.spawnpointHolder.GetChild(spawnIndex).position;
+        controls.transform.rotation = GameManager.Instance.spawnpointHolder.GetChild(spawnIndex).rotation;
         controls.mouseLook.ReInit();
         controls.enabled = true;
         cam.SetActive(true);
@@ -167,7 +163,7 @@ public class Player : MonoBehaviour
             --health;
 
         GameManager.Instance.ShowHealth();
-        Debug.Log(health.ToString()+" h / "+lives.ToString()+" l = "+((float)health/(float)lives).ToString());
+        Debug.Log(health.ToString()+" h / "+lives.ToString()+" l = "+((float)health/lives).ToString());
         // Death runs on every damage call, whatever health is left, so any hit ragdolls the player
         // and starts the respawn cycle.
         Death();
