@@ -46,7 +46,7 @@ public class WinScreen : MonoBehaviour
 
             // Stored as a float, and LoadSpots casts it back to float, so both sides must keep
             // that type.
-            _myCustomProperties.Add("points", (float)(GameManager.Instance.points + GameManager.Instance.extraPoints));
+            _myCustomProperties.Add("points", GameManager.Instance.points + GameManager.Instance.extraPoints);
 
             PhotonNetwork.LocalPlayer.SetCustomProperties(_myCustomProperties);
 
@@ -115,17 +115,9 @@ public class WinScreen : MonoBehaviour
 
         {
 
-            List<Photon.Realtime.Player> players = new List<Photon.Realtime.Player>();
-
-
-
-            players.AddRange(PhotonNetwork.PlayerList);
-
-
-
             // Players without "points" sort as float.MinValue and are skipped below, so only
             // scored players are listed.
-            var sortedPlayers = players.OrderBy(e => e.CustomProperties.ContainsKey("points") ? (float)e.CustomProperties["points"] : float.MinValue).ToList();
+            var sortedPlayers = PhotonNetwork.PlayerList.OrderBy(e => e.CustomProperties.ContainsKey("points") ? (float)e.CustomProperties["points"] : float.MinValue).ToList();
 
 
 
@@ -169,11 +161,11 @@ public class WinScreen : MonoBehaviour
         // order.
         int id = 0;
 
-        foreach (var players in PlayerNames)
+        foreach (var playerName in PlayerNames)
         {
 
             var spot = Instantiate(boardText, boardHolder);
-            spot.text = (id + 1).ToString("0") + " - " + players + " - " + PlayerScores[id].ToString("0") + " Points";
+            spot.text = (id + 1).ToString("0") + " - " + playerName + " - " + PlayerScores[id].ToString("0") + " Points";
 
 
 
