@@ -127,11 +127,7 @@ public class VersionValidator : MonoBehaviour
 
         }
 
-        Stream responseStream = response.GetResponseStream();
-
-        StreamReader reader = null;
-
-        reader = new StreamReader(responseStream);
+        StreamReader reader = new StreamReader(response.GetResponseStream());
 
         if (string.IsNullOrEmpty(output))
 
@@ -144,9 +140,8 @@ public class VersionValidator : MonoBehaviour
         // If parsing fails, the value is 0, which is not above the local version, so the game goes
         // on to Intro.
         int.TryParse(output, out versionValueDownloaded);
-        string appversion = Application.version;
         // Dots are removed, so "1.2.3" becomes 123. Any non-digit part makes int.Parse throw.
-        appversion = appversion.Replace(".","");
+        string appversion = Application.version.Replace(".","");
 
         versionCheckValue = int.Parse(appversion);
 
@@ -164,12 +159,12 @@ public class VersionValidator : MonoBehaviour
         {
             // Puts dots back after the first and second digits, so 124 becomes "1.2.4" and 1210
             // becomes "1.2.10".
-            string real = versionValueDownloaded.ToString();
-            real = real.Insert(1,".");
-            real = real.Insert(3, ".");
+            string latestVersion = versionValueDownloaded.ToString();
+            latestVersion = latestVersion.Insert(1,".");
+            latestVersion = latestVersion.Insert(3, ".");
 
 
-            ValidatorText.text = "Detected outdated version.\nDownload the newest version from our Discord server\n(" + Application.version + " >> " + real + ")";
+            ValidatorText.text = "Detected outdated version.\nDownload the newest version from our Discord server\n(" + Application.version + " >> " + latestVersion + ")";
             Failed = true;
 
             DownloadButton.SetActive(true);
